@@ -262,8 +262,13 @@ public class GamePlay : MonoBehaviour
             slowMotionCamera.SetActive(true);
             rotateCam = true;
         }
+        else if(tag == "pickPoint")
+        {
+            door_btn.SetActive(true);
+        }
         else if(tag == "dropPoint")
         {
+            drop_btn.SetActive(true);
         }
     }
 
@@ -470,13 +475,13 @@ gameEnd = true;
         RCC_Canvas.SetActive(false);
 		
 		// Reward applies only when every ring was collected. It is a base plus one point per
-		// remaining second: 45 s gives 500 + 45 = 545, 15 s gives 315, 5 s gives 205. Exactly 10
-		// s, or 1 s and below, matches no branch, so Score is not called.
+		// remaining second: 45 s gives 500 + 45 = 545, 15 s gives 315, 10 s gives 310, 5 s gives
+		// 205. 1 s and below matches no branch, so Score is not called.
 		if (rings == _Levels [levelNo - 1].totalRings) {
 			if (remaingTime >= 20) {
 				scValue = Mathf.RoundToInt (500f + (100f * (remaingTime / 100)));
 				Score (scValue);
-			} else if (remaingTime > 10 && remaingTime < 20) {
+			} else if (remaingTime >= 10 && remaingTime < 20) {
 				scValue = Mathf.RoundToInt (300f +(100f * (remaingTime / 100)));
 				Score (scValue);
 			} else if (remaingTime > 1 && remaingTime < 10) {

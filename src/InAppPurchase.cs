@@ -97,7 +97,7 @@ public class InAppPurchase : MonoBehaviour
 
     public GameObject camera;
 	void Awake () {
-
+        audioSource = GetComponent<AudioSource>();
 	}
 
 	// Use this for initialization
@@ -152,7 +152,7 @@ public class InAppPurchase : MonoBehaviour
     float smoothedOrbitY = 5f;
     public void PlaySound()
     {
-        
+        audioSource.PlayOneShot(Sound_Touch);
     }
     /// <summary>
     /// Steps forward and wraps from the last car to index 0. Buy and price are shown for unowned

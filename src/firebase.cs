@@ -240,6 +240,7 @@ public class firebase : MonoBehaviour
 	//---------------------------- LOGIN CONSOLE 
 	public void DebugLog(string s)
 	{
+		Debug.Log(s);
 	}
 
 	public void loginButtonPressedFunc()
