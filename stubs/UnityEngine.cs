@@ -128,6 +128,7 @@ namespace UnityEngine
             (position, rotation) = (p, r);
         }
 
+        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public Transform Find(string childName) => children.FirstOrDefault(c => c.name == childName);
         public void LookAt(Transform target) => LookAt(target.position);
