@@ -21,6 +21,7 @@ public static class Program
     const string Commands = "Commands: NAME [ARG] (tap a button), wait S, trigger TAG, ai STEERING BRAKE THROTTLE, " +
         "wheels C1 C2, message TITLE BODY, token TOKEN, type OBJECT TEXT, ad Finished|Skipped|Failed|none";
     static readonly string[] Cars = { "City Bus", "Coach", "Double Decker" };
+    static bool built;
     static readonly int[] Prices = { 0, 1000, 3000 };
     static readonly string[] Triggers = { "CheckPoint", "CheckPoint", "CheckPoint", "positionCheckPoint", "parking", "camRotatePoint", "pickPoint", "dropPoint" };
     static readonly string[] ActiveAtStart = { "PlayButton", "setting_btn", "camera", "In_AppPurchasePnl", "rcc_camera", "gameControls_pnl", "miniMapCircle", "gameNameText", "gameIdentifierText" };
@@ -51,9 +52,12 @@ public static class Program
         PlayerLoop.Reset();
         SceneManager.sceneLoaded -= Build;
         SceneManager.sceneLoaded += Build;
-        Wire(Make("firebase").AddComponent<firebase>());
+        var login = Make("firebase").AddComponent<firebase>();
+        Wire(login);
+        login.gameNameText.AddComponent<Text>();
+        login.gameIdentifierText.AddComponent<Text>();
         SceneManager.LoadScene("MainMenu");
-        Wait(2 * Frame);
+        Wait(Frame);
     }
 
     public static void Run(string line)
@@ -105,9 +109,14 @@ public static class Program
         Wait(Frame);
     }
 
+    // A scene just built gets one more frame, so that its scripts have started before the next command.
     public static void Wait(float seconds)
     {
-        for (int frames = (int)Math.Round(seconds / Frame); frames > 0; frames--) PlayerLoop.Step(Frame);
+        for (int frames = (int)Math.Round(seconds / Frame); frames > 0 || built; frames--)
+        {
+            built = false;
+            PlayerLoop.Step(Frame);
+        }
     }
 
     // A button's handler: the public method NAME of a live script of the game.
@@ -156,6 +165,7 @@ public static class Program
 
     static void Build(Scene scene, LoadSceneMode mode)
     {
+        built = true;
         switch (scene.name)
         {
             case "MainMenu":
