@@ -62,8 +62,9 @@ public static class Program
 
     public static void Run(string line)
     {
-        var words = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+        var words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         string Word(int i) => words.Length > i ? words[i] : null;
+        string Rest(int i) => string.Join(' ', words.Skip(i));
         float Number(int i) => float.Parse(words[i], CultureInfo.InvariantCulture);
         switch (Word(0))
         {
@@ -78,32 +79,30 @@ public static class Program
                 else Console.WriteLine("No " + Word(1) + " left here");
                 break;
             case "ai":
-                words = line.Trim().Split(' ');
                 var ai = Object.FindObjectOfType<TSTrafficAI>();
                 ai.OnUpdateAI(Number(1), Number(2), Number(3), false);
                 ai.UpdateCarSpeed(out var speed);
                 Console.WriteLine("Traffic AI told speed " + speed);
                 break;
             case "wheels":
-                words = line.Trim().Split(' ');
                 var bar = Object.FindObjectOfType<TSAntiRollBar>();
                 (bar.wheel1.compression, bar.wheel2.compression) = (Number(1), Number(2));
                 break;
             case "message":
-                FirebaseMessaging.Receive(new FirebaseMessage { Notification = new FirebaseNotification { Title = Word(1), Body = Word(2) }, From = "/topics/TestTopic" });
+                FirebaseMessaging.Receive(new FirebaseMessage { Notification = new FirebaseNotification { Title = Word(1), Body = Rest(2) }, From = "/topics/TestTopic" });
                 break;
             case "token":
                 FirebaseMessaging.ReceiveToken(Word(1));
                 break;
             case "type":
-                Object.FindObjectsOfType(typeof(Text)).Cast<Text>().First(t => t.name == Word(1)).text = Word(2) ?? "";
+                Object.FindObjectsOfType(typeof(Text)).Cast<Text>().First(t => t.name == Word(1)).text = Rest(2);
                 break;
             case "ad":
                 Advertisement.ready = Word(1) != "none";
                 if (Advertisement.ready) Advertisement.result = Enum.Parse<ShowResult>(Word(1));
                 break;
             default:
-                if (!Tap(Word(0), line.Trim().Split(' ').Skip(1).FirstOrDefault())) Console.WriteLine(Commands);
+                if (!Tap(Word(0), Word(1))) Console.WriteLine(Commands);
                 break;
         }
         Wait(Frame);
