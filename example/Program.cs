@@ -118,10 +118,13 @@ public static class Program
         }
     }
 
+    // The game's own live scripts.
+    static IEnumerable<Object> Scripts() => Object.FindObjectsOfType(typeof(MonoBehaviour)).Where(s => s.GetType().Assembly == typeof(GamePlay).Assembly);
+
     // A button's handler: the public method NAME of a live script of the game.
     static bool Tap(string name, string arg)
     {
-        foreach (var script in Object.FindObjectsOfType(typeof(MonoBehaviour)).Where(s => s.GetType().Assembly == typeof(GamePlay).Assembly))
+        foreach (var script in Scripts())
         {
             var method = script.GetType().GetMethod(name ?? "", Declared);
             if (method == null) continue;
@@ -259,7 +262,7 @@ public static class Program
     {
         var text = new StringBuilder($"[{SceneManager.GetActiveScene().name}] $: {PlayerPrefs.GetInt("Score")}\n");
         var shown = new List<string>();
-        foreach (var script in Object.FindObjectsOfType(typeof(MonoBehaviour)).Where(s => s.GetType().Assembly == typeof(GamePlay).Assembly))
+        foreach (var script in Scripts())
             foreach (var field in script.GetType().GetFields(Declared))
                 switch (field.GetValue(script))
                 {
