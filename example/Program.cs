@@ -21,9 +21,9 @@ public static class Program
     const string Commands = "Commands: NAME [ARG] (tap a button), wait S, trigger TAG, ai STEERING BRAKE THROTTLE, " +
         "wheels C1 C2, message TITLE BODY, token TOKEN, type OBJECT TEXT, ad Finished|Skipped|Failed|none";
     static readonly string[] Cars = { "City Bus", "Coach", "Double Decker" };
-    static bool built;
     static readonly int[] Prices = { 0, 1000, 3000 };
     static readonly string[] Triggers = { "CheckPoint", "CheckPoint", "CheckPoint", "positionCheckPoint", "parking", "camRotatePoint", "pickPoint", "dropPoint" };
+    static bool built;
     static readonly string[] ActiveAtStart = { "PlayButton", "setting_btn", "camera", "In_AppPurchasePnl", "rcc_camera", "gameControls_pnl", "miniMapCircle", "gameNameText", "gameIdentifierText" };
 
     public static void Main()
@@ -224,9 +224,10 @@ public static class Program
     static GameObject Bus(string name, Transform parent)
     {
         var bus = Make(name, parent, false);
-        var spots = new[] { new Vector3(0, 4, -14), new Vector3(4, 2, 3), new Vector3(2, 0, 3), new Vector3(10, 3, 0), new Vector3(1.5f, 1, 3) };
-        foreach (var (spot, i) in spots.Select((spot, i) => (spot, i)))
-            Make(new[] { "action camera", "door camera spot", "climbing point", "side camera spot", "door" }[i], bus.transform).transform.position = spot;
+        var children = new[] { ("action camera", new Vector3(0, 4, -14)), ("door camera spot", new Vector3(4, 2, 3)), ("climbing point", new Vector3(2, 0, 3)),
+            ("side camera spot", new Vector3(10, 3, 0)), ("door", new Vector3(1.5f, 1, 3)) };
+        foreach (var (child, spot) in children)
+            Make(child, bus.transform).transform.position = spot;
         var door = bus.transform.GetChild(4).gameObject;
         door.AddComponent<Animator>();
         var doorSound = door.AddComponent<AudioSource>();
