@@ -435,6 +435,7 @@ gameEnd = true;
             Pause_pnl.SetActive(false);
             OnPlay_pnl.SetActive(true);
             PlayerCars[carIndex].GetComponent<RCC_CarControllerV3>().StartEngine();
+            CancelInvoke("TimeScale");
             Time.timeScale = 1f;
         }
     }

@@ -150,12 +150,16 @@ namespace UnityEngine
 
         public void StartCoroutine(IEnumerator routine) => PlayerLoop.Start(this, routine);
 
-        public void Invoke(string methodName, float time) => StartCoroutine(Later(methodName, time));
+        // Counts the cancels of each method, so a cancel drops only the invokes already pending.
+        readonly Dictionary<string, int> cancels = new Dictionary<string, int>();
 
-        IEnumerator Later(string methodName, float time)
+        public void Invoke(string methodName, float time) => StartCoroutine(Later(methodName, time, cancels.GetValueOrDefault(methodName)));
+        public void CancelInvoke(string methodName) => cancels[methodName] = cancels.GetValueOrDefault(methodName) + 1;
+
+        IEnumerator Later(string methodName, float time, int cancelsBefore)
         {
             yield return new WaitForSeconds(time);
-            Call(methodName);
+            if (cancels.GetValueOrDefault(methodName) == cancelsBefore) Call(methodName);
         }
 
         // Unity's messages reach private methods too, found by name.

@@ -417,6 +417,7 @@ public class JobTests
         Assert.Equal(timer, Do("wait 3").Split('\n').First(l => l.StartsWith("timerTxt")).Substring(10));
         Assert.Contains("engine on, door open False, time scale 1", Do("PauseUnPause"));
         Assert.DoesNotContain("Pause_pnl", Shown);
+        Assert.Contains("time scale 1", Do("PauseUnPause", "wait 0.5", "PauseUnPause", "wait 1"));
     }
 
     [Fact]
