@@ -362,11 +362,13 @@ public class GamePlay : MonoBehaviour
         if (PlayerPrefs.GetInt("Score") >= 20)
         {
             PlayerPrefs.SetInt("Score", PlayerPrefs.GetInt("Score") - 20);
-            // Speed is zeroed and the engine is restarted around the move so the bus sits at the
-            // checkpoint from rest.
+            // Speed and body velocity are zeroed and the engine is restarted around the move so the
+            // bus sits at the checkpoint from rest.
             PlayerCars[carIndex].GetComponent<RCC_CarControllerV3>().speed = 0;
             PlayerCars[carIndex].GetComponent<RCC_CarControllerV3>().KillEngine();
             PlayerCars[carIndex].GetComponent<Rigidbody>().constraints = RigidbodyConstraints.FreezeAll;
+            PlayerCars[carIndex].GetComponent<Rigidbody>().velocity = Vector3.zero;
+            PlayerCars[carIndex].GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
             PlayerCars[carIndex].transform.position = resetPosition.transform.position;
             PlayerCars[carIndex].transform.rotation = resetPosition.transform.rotation;
             PlayerCars[carIndex].GetComponent<RCC_CarControllerV3>().StartEngine();

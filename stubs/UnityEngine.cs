@@ -287,6 +287,7 @@ namespace UnityEngine
     {
         public float x, y, z;
         public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
+        public static Vector3 zero => new Vector3(0, 0, 0);
         public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
@@ -385,6 +386,7 @@ namespace UnityEngine
     {
         public RigidbodyConstraints constraints;
         public Vector3 velocity;
+        public Vector3 angularVelocity;
     }
 
     public class Collider : Component { }

@@ -394,8 +394,10 @@ public class JobTests
         Assert.Contains("resetPositionInfo_pnl", Shown);
         Do("wait 4");
         Assert.DoesNotContain("resetPositionInfo_pnl", Shown);
+        Bus.GetComponent<Rigidbody>().velocity = new Vector3(0, 0, 12);
         Do("trigger positionCheckPoint", "trigger parking", "ResetCarPosition");
         Assert.Equal(Find<GamePlay>().resetPosition.position, Bus.transform.position);
+        Assert.Equal(0, Bus.GetComponent<Rigidbody>().velocity.magnitude);
         Assert.Equal(530, Cash);
         PlayerPrefs.SetInt("Score", 19);
         Do("trigger parking", "ResetCarPosition");
