@@ -36,14 +36,16 @@ public class firebase : MonoBehaviour
 		f_base = this;
 		ConsoliAds.Instance.initialize(true);
 
-		// The dependency check is asynchronous. Only an Available status runs InitializeFirebase.
-		// Any other status leaves messaging unconfigured and firebaseInitialized false.
+		// The dependency check is asynchronous. Only an Available status runs InitializeFirebase
+		// and logs the login event. Any other status leaves messaging unconfigured and
+		// firebaseInitialized false.
 		Firebase.FirebaseApp.CheckAndFixDependenciesAsync().ContinueWith(task =>
 		{
 			dependencyStatus = task.Result;
 			if (dependencyStatus == Firebase.DependencyStatus.Available)
 			{
 				InitializeFirebase();
+				FirebaseAnalytics.LogEvent(FirebaseAnalytics.EventLogin);
 			}
 			else
 			{
@@ -51,8 +53,6 @@ public class firebase : MonoBehaviour
 				  "Could not resolve all Firebase dependencies: " + dependencyStatus);
 			}
 		});
-
-		FirebaseAnalytics.LogEvent(FirebaseAnalytics.EventLogin);
 	}
 	public void PlayGame()
 	{
