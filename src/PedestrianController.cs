@@ -39,7 +39,7 @@ public class PedestrianController : MonoBehaviour {
 	}
 
 	void Update () {
-		if(animator &&animator){
+		if(animator){
 			// Re-freezes rotation only when something has changed the constraints.
 			if(body.constraints!=(RigidbodyConstraints.FreezeRotationX|RigidbodyConstraints.FreezeRotationY|RigidbodyConstraints.FreezeRotationZ)){
 				body.constraints=(RigidbodyConstraints.FreezeRotationX|RigidbodyConstraints.FreezeRotationY|RigidbodyConstraints.FreezeRotationZ);
