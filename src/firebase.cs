@@ -246,7 +246,7 @@ public class firebase : MonoBehaviour
 	public void loginButtonPressedFunc()
 	{
 		// Both objects must carry a UI Text component.
-		gameName = gameNameText.GetComponent<Text>().text.ToString();
-		gameIdentifier = gameIdentifierText.GetComponent<Text>().text.ToString();
+		gameName = gameNameText.GetComponent<Text>().text;
+		gameIdentifier = gameIdentifierText.GetComponent<Text>().text;
 	}
 }
