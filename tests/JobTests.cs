@@ -14,8 +14,7 @@ using Object = UnityEngine.Object;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// One test a job of ../shared/JOBS.md, played through the example's scenes and commands from a
-// fresh install.
+// Plays the game through the example's scenes and commands, each test from a fresh install.
 public class JobTests
 {
     readonly StringWriter output = new StringWriter();
@@ -50,7 +49,7 @@ public class JobTests
     static void Playing() => Do("Play", "Buttons", "SelectLevel 1", "wait 6.5", "OK", "wait 6.1");
 
     [Fact]
-    public void J01_FirstStartGrantsCashOnce()
+    public void FirstStartGrantsCashOnce()
     {
         Assert.Contains("totalScore_txt: $: 550", Program.Status());
         Assert.Contains("ConsoliAds: initialized", Log);
@@ -60,14 +59,14 @@ public class JobTests
     }
 
     [Fact]
-    public void J02_PlayShowsAnInterstitialAndOpensTheGarage()
+    public void PlayShowsAnInterstitialAndOpensTheGarage()
     {
         Assert.StartsWith("[InAppPurchase]", Do("Play"));
         Assert.Contains("ConsoliAds: interstitial 0", Log);
     }
 
     [Theory, InlineData("MainMenu"), InlineData("InAppPurchase"), InlineData("MainScene")]
-    public void J03_SoundTogglesVolumeAndSprite(string scene)
+    public void SoundTogglesVolumeAndSprite(string scene)
     {
         GoTo(scene);
         Assert.Contains("volumeBtn [muted]", Do("triggerAudio"));
@@ -77,7 +76,7 @@ public class JobTests
     }
 
     [Theory, InlineData("MainMenu"), InlineData("InAppPurchase"), InlineData("MainScene")]
-    public void J04_StoreLinksOpenTheStorePages(string scene)
+    public void StoreLinksOpenTheStorePages(string scene)
     {
         GoTo(scene);
         Do("rateUrl", "moregames");
@@ -86,7 +85,7 @@ public class JobTests
     }
 
     [Theory, InlineData("MainMenu"), InlineData("InAppPurchase"), InlineData("MainScene")]
-    public void J05_QuitGameQuits(string scene)
+    public void QuitGameQuits(string scene)
     {
         GoTo(scene);
         Do("QuitGame");
@@ -94,7 +93,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J06_GarageShowsTheFirstCarOwnedAndSpinsIt()
+    public void GarageShowsTheFirstCarOwnedAndSpinsIt()
     {
         var status = Do("Play");
         Assert.Contains("nameTxt: City Bus", status);
@@ -122,7 +121,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J07_BrowsingWrapsAndShowsPlayOrBuy()
+    public void BrowsingWrapsAndShowsPlayOrBuy()
     {
         Do("Play");
         var status = Do("Next");
@@ -136,7 +135,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J08_BuyingTakesThePriceAndOwnsTheCar()
+    public void BuyingTakesThePriceAndOwnsTheCar()
     {
         PlayerPrefs.SetInt("Score", 1500);
         Do("Play", "Next", "Buy");
@@ -151,7 +150,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J08_BuyWithTooLittleCashShowsNotEnough()
+    public void BuyWithTooLittleCashShowsNotEnough()
     {
         Do("Play", "Next", "Buy");
         Assert.Contains("NotEnough", Shown);
@@ -160,7 +159,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J09_AFinishedVideoPaysAndLogsProgress()
+    public void AFinishedVideoPaysAndLogsProgress()
     {
         Do("Play", "Next", "Buy", "WatchVideo_Yes");
         Assert.Equal(1050, Cash);
@@ -171,7 +170,7 @@ public class JobTests
     }
 
     [Theory, InlineData("Skipped", false), InlineData("Failed", false), InlineData("none", true)]
-    public void J09_AnUnfinishedVideoPaysNothing(string outcome, bool panelStays)
+    public void AnUnfinishedVideoPaysNothing(string outcome, bool panelStays)
     {
         Do("Play", "Next", "Buy", "ad " + outcome, "WatchVideo_Yes");
         Assert.Equal(550, Cash);
@@ -179,7 +178,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10_ModeAndBehaviourDisableTheChosenButton()
+    public void ModeAndBehaviourDisableTheChosenButton()
     {
         Do("Play", "FreeMode", "Drifting");
         Assert.Contains("freeMode_btn (disabled)", Shown);
@@ -195,7 +194,7 @@ public class JobTests
     [InlineData("FreeMode", "Tilt", true, false, 1, "Loading")]
     [InlineData("StuntMode", "Stearing", false, true, 2, "LevelSelection")]
     [InlineData("Next", "Buttons", false, false, 2, "LevelSelection")]
-    public void J11_SteeringChoiceStartsTheGame(string before, string steering, bool tilt, bool wheel, int mode, string scene)
+    public void SteeringChoiceStartsTheGame(string before, string steering, bool tilt, bool wheel, int mode, string scene)
     {
         Do("Play", "Next", before);
         var shop = Find<InAppPurchase>();
@@ -209,7 +208,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12_SettingsPanelShowsAndHides()
+    public void SettingsPanelShowsAndHides()
     {
         Do("Play", "Setting");
         Assert.Contains("setting_pnl", Shown);
@@ -218,14 +217,14 @@ public class JobTests
     }
 
     [Theory, InlineData("InAppPurchase", "HomeButton"), InlineData("MainScene", "MainMenu")]
-    public void J13_BackToTheMenu(string scene, string button)
+    public void BackToTheMenu(string scene, string button)
     {
         GoTo(scene);
         Assert.StartsWith("[MainMenu]", Do(button));
     }
 
     [Fact]
-    public void J14_BulletsCost250WhenAffordable()
+    public void BulletsCost250WhenAffordable()
     {
         Assert.Contains("Text_Cash: 300", Do("Play", "BulletIncrease 10"));
         Do("BulletIncrease 10", "BulletIncrease 10");
@@ -234,13 +233,13 @@ public class JobTests
     }
 
     [Fact]
-    public void J15_CarStatsShowTopSpeed()
+    public void CarStatsShowTopSpeed()
     {
         Assert.Contains("speedTxt: 140", Do("Play", "Next", "UpdateCarShowStatus"));
     }
 
     [Fact]
-    public void J16_StopAllAudioStopsEverySound()
+    public void StopAllAudioStopsEverySound()
     {
         Do("Play", "Next", "StopAllAudio");
         Assert.DoesNotContain((AudioSource[])Object.FindObjectsOfType(typeof(AudioSource)), a => a.isPlaying);
@@ -251,7 +250,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J17_OnlyAnUnlockedLevelOpens()
+    public void OnlyAnUnlockedLevelOpens()
     {
         Assert.StartsWith("[LevelSelection]", Do("Play", "Stearing", "SelectLevel 2"));
         Assert.StartsWith("[Loading]", Do("SelectLevel 1"));
@@ -259,7 +258,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J18_LoadingFillsAndLoadsTheLevelOnce()
+    public void LoadingFillsAndLoadsTheLevelOnce()
     {
         int loads = 0;
         SceneManager.sceneLoaded += (scene, mode) => loads += scene.name == "MainScene" ? 1 : 0;
@@ -270,7 +269,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J19_LevelStartsWithTheBusAtItsSpawnAndTypesInstructions()
+    public void LevelStartsWithTheBusAtItsSpawnAndTypesInstructions()
     {
         GoTo("MainScene");
         var game = Find<GamePlay>();
@@ -289,7 +288,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J20_OkCountsDownThenPlays()
+    public void OkCountsDownThenPlays()
     {
         GoTo("MainScene");
         Assert.Contains("countDown_txt: 5", Do("OK"));
@@ -300,7 +299,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J21_TimeOutFreezesTheBusAndFails()
+    public void TimeOutFreezesTheBusAndFails()
     {
         Playing();
         Find<GamePlay>()._Levels[0].myTimer = 0.5f;
@@ -312,7 +311,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J22_RoadTriggersReachGamePlay()
+    public void RoadTriggersReachGamePlay()
     {
         Playing();
         var game = Find<GamePlay>();
@@ -331,7 +330,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J23_PickingUpOpensTheDoorAndBoardsThePassenger()
+    public void PickingUpOpensTheDoorAndBoardsThePassenger()
     {
         Playing();
         Do("trigger pickPoint", "PickPassanger", "wait 5.1");
@@ -346,7 +345,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J24_DroppingOffEndsTheLevel()
+    public void DroppingOffEndsTheLevel()
     {
         Playing();
         Do("DropPassanger");
@@ -365,7 +364,7 @@ public class JobTests
 
     [Theory]
     [InlineData(25f, 525), InlineData(15f, 315), InlineData(10f, 310), InlineData(5f, 205), InlineData(1f, 0)]
-    public void J25_RewardFollowsTheTimeLeft(float left, int reward)
+    public void RewardFollowsTheTimeLeft(float left, int reward)
     {
         GoTo("MainScene");
         var game = Find<GamePlay>();
@@ -377,7 +376,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J25_AMissedRingPaysNothing()
+    public void AMissedRingPaysNothing()
     {
         GoTo("MainScene");
         Do("trigger CheckPoint");
@@ -387,7 +386,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J26_ResetGoesBackToTheCheckpointForCash()
+    public void ResetGoesBackToTheCheckpointForCash()
     {
         Playing();
         Do("ResetCarPosition");
@@ -408,7 +407,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J27_PauseFreezesTimeASecondLater()
+    public void PauseFreezesTimeASecondLater()
     {
         Playing();
         var status = Do("PauseUnPause");
@@ -423,7 +422,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J28_NextLevelRecordsTheLevelAndUnlocksTheNext()
+    public void NextLevelRecordsTheLevelAndUnlocksTheNext()
     {
         GoTo("MainScene");
         Assert.StartsWith("[LevelSelection]", Do("NextLevel"));
@@ -433,7 +432,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J29_RestartReloadsTheLevelAtNormalTime()
+    public void RestartReloadsTheLevelAtNormalTime()
     {
         GoTo("MainScene");
         var game = Find<GamePlay>();
@@ -445,7 +444,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J30_InGameSteeringKeepsTheLevelGoing()
+    public void InGameSteeringKeepsTheLevelGoing()
     {
         GoTo("MainScene");
         Assert.Contains("Tilt_btn (disabled)", Do("Tilt"));
@@ -459,7 +458,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J31_CameraRotateSwingsTheActionCameraToTheSide()
+    public void CameraRotateSwingsTheActionCameraToTheSide()
     {
         Playing();
         var camera = Bus.transform.GetChild(0);
@@ -472,7 +471,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J32_PedestrianAnimatesFromTheTrafficAI()
+    public void PedestrianAnimatesFromTheTrafficAI()
     {
         GoTo("MainScene");
         Assert.Contains("pedestrian Speed 0.5, Direction 22.5", Do("ai 0.5 0.2 0.7"));
@@ -486,14 +485,14 @@ public class JobTests
     }
 
     [Fact]
-    public void J33_AntiRollBarPushesTheWheelsApart()
+    public void AntiRollBarPushesTheWheelsApart()
     {
         GoTo("MainScene");
         Assert.Contains("anti-roll forces 3000, -3000", Do("wheels 0.75 0.25"));
     }
 
     [Fact]
-    public void J34_FirebaseStartsMessagingAndAnalytics()
+    public void FirebaseStartsMessagingAndAnalytics()
     {
         Assert.True(firebase.f_base);
         foreach (var line in new[] { "Messaging: subscribed to TestTopic", "SubscribeAsync completed", "Firebase Messaging Initialized", "RequestPermissionAsync completed" })
@@ -503,7 +502,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J35_PlayGameSubscribesAgain()
+    public void PlayGameSubscribesAgain()
     {
         var before = Log.Split("SubscribeAsync completed").Length;
         Do("PlayGame");
@@ -511,7 +510,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J36_MessagesAndTokensAreLogged()
+    public void MessagesAndTokensAreLogged()
     {
         Do("message Hello Come back", "token abc123");
         FirebaseMessaging.Receive(new FirebaseMessage { From = "server", Link = new Uri("https://example.com/bus"), Data = { ["level"] = "2" } });
@@ -520,7 +519,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J37_AnalyticsEventsAreLogged()
+    public void AnalyticsEventsAreLogged()
     {
         Do("AnalyticsLogin", "AnalyticsProgress 3", "AnalyticsScore", "AnalyticsGroupJoin", "AnalyticsLevelUp");
         Assert.Equal(new[] { "login", "progress Video Competed3=0.4", "post_score score=42", "join_group group_id=spoon_welders", "level_up level=5 character=mrspoon hit_accuracy=3.14" },
@@ -532,7 +531,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J38_LoginTakesTheTwoTextFields()
+    public void LoginTakesTheTwoTextFields()
     {
         Do("type gameNameText City Bus", "type gameIdentifierText com.example.bus", "loginButtonPressedFunc");
         Assert.Equal(("City Bus", "com.example.bus"), (firebase.f_base.gameName, firebase.f_base.gameIdentifier));
