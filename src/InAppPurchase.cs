@@ -405,9 +405,9 @@ public class InAppPurchase : MonoBehaviour
             PlaySound();
             
             bullets =bullets+bullet;
-            int a=PlayerPrefs.GetInt("Score") - bulletPrice;
-            PlayerPrefs.SetInt("Score", a);
-            Text_Cash.text = a.ToString();
+            int newScore=PlayerPrefs.GetInt("Score") - bulletPrice;
+            PlayerPrefs.SetInt("Score", newScore);
+            Text_Cash.text = newScore.ToString();
         }
         else if (PlayerPrefs.GetInt("Score") < bulletPrice)
         {
